@@ -202,12 +202,10 @@ namespace PMTPointSourceIdentification
                             g1 = p1 * weight + (1 - weight) * p2;
                             g2 = p4 * weight + (1 - weight) * p3;
                         }
-                    }
 
-                    // This also runs when M is 0. In that case g1 and g2 still hold the previous
-                    // cell's values, or 0 at the start, so the line overwrites the zero set above.
-                    // A local maximum is marked 200.
-                    N[x, y] =   M[x,y]>= g1 && M[x,y] >= g2 ? 200 : 0;
+                        // A local maximum is marked 200.
+                        N[x, y] =   M[x,y]>= g1 && M[x,y] >= g2 ? 200 : 0;
+                    }
                 }
             }
 
@@ -487,9 +485,9 @@ namespace PMTPointSourceIdentification
                 } while (m_ob != 0);
 
                 NN = new double[10000, 2000];
-                // The last two clusters are not copied into NN. Each cluster takes two columns:
-                // the first holds the y value and the second holds the x value.
-                for (int i = 0; i < iss - 1; i++)
+                // Each cluster takes two columns: the first holds the y value and the second holds
+                // the x value.
+                for (int i = 0; i <= iss; i++)
                 {
                     int u = 0;
                     do
@@ -504,9 +502,9 @@ namespace PMTPointSourceIdentification
 
 
 
-                Aver_setua = new double[iss, 2];
+                Aver_setua = new double[iss + 1, 2];
 
-                for (int v = 0; v < iss; v++)
+                for (int v = 0; v <= iss; v++)
                 {
                     int u_ob = 0;
 

@@ -48,6 +48,24 @@ namespace PMTPointSourceIdentification.Tests
         }
 
         [Fact]
+        public void N_det_save_GivesTheCentreOfEachPlume()
+        {
+            var identification = Identification(1, (8, 22), (22, 30));
+            identification.PollutionPointEegedetect2D(out double[,] N);
+            double[,] NN = null;
+            int iss = 0;
+
+            identification.N_det_save(N, out double[,] Nds2, out double[,] Aver_setua, ref NN, ref iss);
+
+            Assert.Equal(2, Aver_setua.GetLength(0));
+            Assert.InRange(Aver_setua[0, 0], 6, 10);
+            Assert.InRange(Aver_setua[0, 1], 20, 24);
+            Assert.InRange(Aver_setua[1, 0], 20, 24);
+            Assert.InRange(Aver_setua[1, 1], 28, 32);
+            Assert.NotEqual(0, NN[0, 2]);
+        }
+
+        [Fact]
         public void N_det_save_WithoutEdges_GivesSingleZeros()
         {
             var identification = Identification(1);
@@ -59,6 +77,24 @@ namespace PMTPointSourceIdentification.Tests
 
             Assert.Equal(new double[1, 1], Aver_setua);
             Assert.Equal(new double[1, 1], NN);
+        }
+
+        [Fact]
+        public void PollutionPointEegedetect2D_WithDefaultThresholds_MarksNoEdgeAboveRow15()
+        {
+            var identification = Identification(1, (8, 22), (22, 30));
+            identification.DRateLow = 0;
+            identification.Exta_rth = 0;
+
+            identification.PollutionPointEegedetect2D(out double[,] N);
+
+            for (int x = 1; x < 15; x++)
+            {
+                for (int y = 0; y < 30; y++)
+                {
+                    Assert.Equal(0, N[x, y]);
+                }
+            }
         }
     }
 }
