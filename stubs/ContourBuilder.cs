@@ -25,7 +25,8 @@ namespace LidarWare.Controls.WPF
             {
                 for (int j = 0; j < DataSource.Height - 1; j++)
                 {
-                    // The square's corners in order around it; side k runs from corner k to k + 1.
+                    // The square's corners in order around it; side k joins corners k and k + 1 and
+                    // is crossed from its lower corner, so both squares on a side get one point.
                     int[] cx = { i, i + 1, i + 1, i };
                     int[] cy = { j, j, j + 1, j + 1 };
                     var crossings = new List<int>();
