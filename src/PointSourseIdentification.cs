@@ -219,7 +219,7 @@ namespace PMTPointSourceIdentification
         public void GradientThresholdSelect(double[,] M, double[,] N, out  double  nThrHigh, out double nThrLow)
         {
             // This histogram has 1024 bins indexed by the ceiling of M. A magnitude above 1023
-            // would overrun it.
+            // is counted in the top bin.
             int[] h = new int[1024];//用于存储各灰度值的样本数
             int total = 0, imax = 0, SumM = 0;
 
@@ -234,7 +234,7 @@ namespace PMTPointSourceIdentification
                 {
                     if (N[x, y] == 200)
                     {
-                        imax = (int)Math.Ceiling(M[x, y]);
+                        imax = Math.Min((int)Math.Ceiling(M[x, y]), 1023);
                         h[imax] = h[imax] + 1;
                     }
                 }
@@ -468,7 +468,7 @@ namespace PMTPointSourceIdentification
                     // The clustering is a single pass, with no chaining through other members.
                     for (int i = 0; i < m - 1; i++)
                     {
-                        if ((Math.Abs(arr_Nds[i + 1, 0] - n.NN[iss].Ns[0, 0]) < Spl)
+                        if (arr_Nds[i + 1, 1] != 0 && (Math.Abs(arr_Nds[i + 1, 0] - n.NN[iss].Ns[0, 0]) < Spl)
                            && (Math.Abs(arr_Nds[i + 1, 1] - n.NN[iss].Ns[0, 1])) < Spl)
                         {
                             n.NN[iss].Ns[u_ob, 0] = arr_Nds[i + 1, 0];   //NN_N[u_ob+1,0]

@@ -29,6 +29,12 @@ namespace PMTPointSourceIdentification.Tests
                 }
             }
             Assert.True(marked >= 8);
+
+            // A hard target in column 1 gives a magnitude above 1023, and it is still an edge.
+            identification = Identification(1);
+            identification.DataSource.Data[1, 20] = 3000;
+            identification.PollutionPointEegedetect2D(out N);
+            Assert.Equal(10 * 3000, N[20, 1]);
         }
 
         [Fact]
@@ -63,6 +69,15 @@ namespace PMTPointSourceIdentification.Tests
             Assert.InRange(Aver_setua[1, 0], 20, 24);
             Assert.InRange(Aver_setua[1, 1], 28, 32);
             Assert.NotEqual(0, NN[0, 2]);
+
+            // The second seed lies within Spl of the origin, where the consumed slots are.
+            identification = Identification(1, (27, 19), (4, 21));
+            identification.Dis_rth = 300;
+            identification.PollutionPointEegedetect2D(out N);
+            identification.N_det_save(N, out Nds2, out Aver_setua, ref NN, ref iss);
+            Assert.Equal(2, Aver_setua.GetLength(0));
+            Assert.InRange(Aver_setua[1, 0], 1, 5);
+            Assert.InRange(Aver_setua[1, 1], 19, 23);
         }
 
         [Fact]
