@@ -78,14 +78,14 @@ namespace PMTPointSourceIdentification
             P = new double[DataSource.Height, DataSource.Width];
             Q = new double[DataSource.Height, DataSource.Width];
             M = new double[DataSource.Height, DataSource.Width];
-            Theta = new double[DataSource.Height, DataSource.Width]; ;
+            Theta = new double[DataSource.Height, DataSource.Width];
 
             //计算导数
             for (int x = 15; x < DataSource.Height - 2; x++)
             {
                 for (int y = 0; y < DataSource.Width - 2; y++)
                 {
-                    P[x, y] = (1.0 * (DataSource.Data[y, (x + 1)] - DataSource.Data[y, x])
+                    P[x, y] = ((DataSource.Data[y, x + 1] - DataSource.Data[y, x])
                                 + (DataSource.Data[y + 1, x + 1] - DataSource.Data[y + 1, x]))
                                 / 2;
 
@@ -378,11 +378,6 @@ namespace PMTPointSourceIdentification
                 }
             }
 
-            double[,] Nds = new double[DataSource.Height, DataSource.Width];
-            // Nds is the same array as N, not a copy, so the grid allocated just above is
-            // discarded.
-            Nds = N;
-
             double[,] arr_Nds = new double[10000, 2];
             Nds2 = new double[10000, 2];
 
@@ -392,13 +387,13 @@ namespace PMTPointSourceIdentification
             {
                 for (int y = 0; y < DataSource.Width; y++)
                 {
-                    if (Nds[x, y] == 10 * SumM)
+                    if (N[x, y] == 10 * SumM)
                     {
-                        arr_Nds[m, 0] = (x);
-                        arr_Nds[m, 1] = (y);
+                        arr_Nds[m, 0] = x;
+                        arr_Nds[m, 1] = y;
 
-                        Nds2[m, 0] = (y);
-                        Nds2[m, 1] = (x);
+                        Nds2[m, 0] = y;
+                        Nds2[m, 1] = x;
 
                         m++;
                     }
@@ -564,8 +559,8 @@ namespace PMTPointSourceIdentification
                                             //6:上侧 
                                             //7:右上角
                 {
-                    int x = (st + dx[k]);
-                    int y = (jt + dy[k]);
+                    int x = st + dx[k];
+                    int y = jt + dy[k];
 
                     if (N[x, y] == 200 && M[x, y] > nThrLow) //8个目标&&非边缘&&大于TL
                     {
