@@ -221,7 +221,7 @@ namespace PMTPointSourceIdentification
             // This histogram has 1024 bins indexed by the ceiling of M. A magnitude above 1023
             // is counted in the top bin.
             int[] h = new int[1024];//用于存储各灰度值的样本数
-            int total = 0, imax = 0, SumM = 0;
+            int total = 0, bin = 0, maxBin = 0;
 
 
               double thr_rate = 1;
@@ -234,8 +234,8 @@ namespace PMTPointSourceIdentification
                 {
                     if (N[x, y] == 200)
                     {
-                        imax = Math.Min((int)Math.Ceiling(M[x, y]), 1023);
-                        h[imax] = h[imax] + 1;
+                        bin = Math.Min((int)Math.Ceiling(M[x, y]), 1023);
+                        h[bin] = h[bin] + 1;
                     }
                 }
             }
@@ -244,14 +244,14 @@ namespace PMTPointSourceIdentification
             {
                 if (h[i] != 0)
                 {
-                    SumM = i;
+                    maxBin = i;
                 }
                 total = h[i] + total;
             }
 
             double Myu = 0;
             double Sum_image = 0;
-            double colshet = 0;
+            double nanCount = 0;
 
 
             for (int x = 0; x < DataSource.Height; x++)
@@ -263,7 +263,7 @@ namespace PMTPointSourceIdentification
                     if (Double.IsNaN(M[x, y]))
                     {
                         M[x, y] = 0;
-                        colshet++;
+                        nanCount++;
                     }
                     Sum_image = M[x, y] + Sum_image;
                 }
@@ -284,7 +284,7 @@ namespace PMTPointSourceIdentification
                 }
             }
 
-            Myu = Sum_image / (DataSource.Height * DataSource.Width - colshet); //计算除NaN外的平均值
+            Myu = Sum_image / (DataSource.Height * DataSource.Width - nanCount); //计算除NaN外的平均值
             // With thr_rate at 1, the high threshold is the largest magnitude, so it filters
             // nothing at the top.
             nThrHigh = Maximag * thr_rate;
@@ -305,15 +305,15 @@ namespace PMTPointSourceIdentification
         public void Edgedetect(double[,] M, double[,] N, double nThrHigh, double nThrLow)
         {
             //找主瓣最大值
-            double SumM = 0;
+            double maxData = 0;
 
             for (int x = 0; x < DataSource.Height; x++)
             {
                 for (int y = 0; y < DataSource.Width; y++)
                 {
-                    if (DataSource.Data[y, x] > SumM)
+                    if (DataSource.Data[y, x] > maxData)
                     {
-                        SumM = DataSource.Data[y, x];
+                        maxData = DataSource.Data[y, x];
                     }
                 }
             }
@@ -330,7 +330,7 @@ namespace PMTPointSourceIdentification
                         // Edges are marked with 10 times the data maximum so that N_det_save can
                         // find them. This only works when that marker differs from 200 and from
                         // the values being cleared.
-                        N[x, y] = 10 * SumM;//边缘
+                        N[x, y] = 10 * maxData;//边缘
                     }
 
                 }
@@ -342,7 +342,7 @@ namespace PMTPointSourceIdentification
                 {
                     // Every cell that is not an edge marker, including leftover 200 marks, is
                     // cleared.
-                    if (N[x, y] != 10 * SumM)
+                    if (N[x, y] != 10 * maxData)
                     {
                         N[x, y] = 0;
                     }
@@ -365,15 +365,15 @@ namespace PMTPointSourceIdentification
 
 
 
-            double SumM = 0;
+            double maxData = 0;
 
             for (int x = 0; x < DataSource.Height; x++)
             {
                 for (int y = 0; y < DataSource.Width; y++)
                 {
-                    if (DataSource.Data[y, x] > SumM)
+                    if (DataSource.Data[y, x] > maxData)
                     {
-                        SumM = DataSource.Data[y, x];
+                        maxData = DataSource.Data[y, x];
                     }
                 }
             }
@@ -387,7 +387,7 @@ namespace PMTPointSourceIdentification
             {
                 for (int y = 0; y < DataSource.Width; y++)
                 {
-                    if (N[x, y] == 10 * SumM)
+                    if (N[x, y] == 10 * maxData)
                     {
                         arr_Nds[m, 0] = x;
                         arr_Nds[m, 1] = y;
