@@ -550,7 +550,7 @@ namespace PMTPointSourceIdentification
                 Flag = false;
                 // The walk follows the first unvisited neighbour above nThrLow and marks it 15. It
                 // has no bounds check, so the start point must not lie on the border.
-                for (int k = 0; k < 8; k++) ///0:右侧
+                for (int k = 0; k < 8; k++) //0:右侧
                                             //1:右下角
                                             //2:下侧
                                             //3:左下角
